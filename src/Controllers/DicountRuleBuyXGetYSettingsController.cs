@@ -158,7 +158,7 @@ public class DicountRuleBuyXGetYSettingsController : BaseAdminController {
     [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public IActionResult ClearLogFile() {
         _logger.ClearLogFile();
-        return RedirectToAction("Configure", "DicountRuleBuyXGetYSettings", new { area = "DicountRuleBuyXGetYSettings" });
+        return RedirectToAction("Configure", "DicountRuleBuyXGetYSettings", new { area = "Admin" });
     }
 
 
@@ -171,7 +171,7 @@ public class DicountRuleBuyXGetYSettingsController : BaseAdminController {
             return File(logContent, "text/plain", logFileName);
         }
 
-        return RedirectToAction("Configure", "DicountRuleBuyXGetYSettings", new { area = "DicountRuleBuyXGetYSettings" });
+        return RedirectToAction("Configure", "DicountRuleBuyXGetYSettings", new { area = "Admin" });
     }
 
     [HttpPost]
@@ -182,7 +182,7 @@ public class DicountRuleBuyXGetYSettingsController : BaseAdminController {
         if (model.DiscountPercent <= 0 || model.DiscountPercent > 100) {
             var message = await _localizationService.GetResourceAsync("Plugins.DiscountRules.BuyXGetY.InvalidPercent");
             ShowErrorMessage(message);
-            return RedirectToAction("Configure", "DicountRuleBuyXGetYSettings", new { area = "DicountRuleBuyXGetYSettings" });
+            return RedirectToAction("Configure", "DicountRuleBuyXGetYSettings", new { area = "Admin" });
         }
 
         var discount = new Discount {
@@ -213,7 +213,7 @@ public class DicountRuleBuyXGetYSettingsController : BaseAdminController {
 
         await _discountService.InsertDiscountRequirementAsync(discountRequirement);
 
-        return RedirectToAction("ConfigureDiscount", "DicountRuleBuyXGetYSettings", new { area = "DicountRuleBuyXGetYSettings", id = discount.Id });
+        return RedirectToAction("ConfigureDiscount", "DicountRuleBuyXGetYSettings", new { area = "Admin", discountId = discount.Id, discountRequirementId = discountRequirement.Id });
     }
 
     [CheckPermission(StandardPermission.Promotions.DISCOUNTS_CREATE_EDIT_DELETE)]
@@ -235,23 +235,23 @@ public class DicountRuleBuyXGetYSettingsController : BaseAdminController {
             DiscountId = discountId,
             ConditionModeValues = await ConditionMode.Include.ToSelectListAsync(true),
             SourceProductValues = await SourceProduct.Products.ToSelectListAsync(true),
-            ConditionModeId = await _settingService.GetSettingByKeyAsync<int>(string.Format(BuyXGetYDefaults.PluginRequirementConditionModeKey, discountRequirementId ?? 0)),
-            SourceProductId = await _settingService.GetSettingByKeyAsync<int>(string.Format(BuyXGetYDefaults.PluginRequirementSourceProductKey, discountRequirementId ?? 0)),
-            QuantityMin = await _settingService.GetSettingByKeyAsync<int?>(string.Format(BuyXGetYDefaults.PluginRequirementQuantityMinKey, discountRequirementId ?? 0)),
-            QuantityMax = await _settingService.GetSettingByKeyAsync<int?>(string.Format(BuyXGetYDefaults.PluginRequirementQuantityMaxKey, discountRequirementId ?? 0)),
-            SubTotalMin = await _settingService.GetSettingByKeyAsync<decimal?>(string.Format(BuyXGetYDefaults.PluginRequirementSubTotalMinKey, discountRequirementId ?? 0)),
-            SubTotalMax = await _settingService.GetSettingByKeyAsync<decimal?>(string.Format(BuyXGetYDefaults.PluginRequirementSubTotalMaxKey, discountRequirementId ?? 0)),
-            SubTotalWithDiscount = await _settingService.GetSettingByKeyAsync<bool>(string.Format(BuyXGetYDefaults.PluginRequirementSubTotalWithDiscountKey, discountRequirementId ?? 0)),
-            SubTotalRestrictedOnly = await _settingService.GetSettingByKeyAsync<bool>(string.Format(BuyXGetYDefaults.PluginRequirementSubTotalRestrictedOnlyKey, discountRequirementId ?? 0)),
-            ProductIds = await _settingService.GetSettingByKeyAsync<string>(string.Format(BuyXGetYDefaults.PluginRequirementProductIdsKey, discountRequirementId ?? 0)),
-            CategoryIds = await _settingService.GetSettingByKeyAsync<string>(string.Format(BuyXGetYDefaults.PluginRequirementCategoryIdsKey, discountRequirementId ?? 0)),
-            ManufacturerIds = await _settingService.GetSettingByKeyAsync<string>(string.Format(BuyXGetYDefaults.PluginRequirementManufacturerIdsKey, discountRequirementId ?? 0)),
-            VendorIds = await _settingService.GetSettingByKeyAsync<string>(string.Format(BuyXGetYDefaults.PluginRequirementVendorIdsKey, discountRequirementId ?? 0)),
-            SpecificationAttributeIds = await _settingService.GetSettingByKeyAsync<string>(string.Format(BuyXGetYDefaults.PluginRequirementSpecificationAttributeIdsKey, discountRequirementId ?? 0)),
-            ProductAttributeIds = await _settingService.GetSettingByKeyAsync<string>(string.Format(BuyXGetYDefaults.PluginRequirementProductAttributeIdsKey, discountRequirementId ?? 0)),
+            ConditionModeId = await _settingService.GetSettingByKeyAsync<int>(string.Format(DiscountRequirementDefaults.ConditionMode_Key, discountRequirementId ?? 0)),
+            SourceProductId = await _settingService.GetSettingByKeyAsync<int>(string.Format(DiscountRequirementDefaults.SourceProduct_Key, discountRequirementId ?? 0)),
+            QuantityMin = await _settingService.GetSettingByKeyAsync<int?>(string.Format(DiscountRequirementDefaults.QuantityMin_Key, discountRequirementId ?? 0)),
+            QuantityMax = await _settingService.GetSettingByKeyAsync<int?>(string.Format(DiscountRequirementDefaults.QuantityMax_Key, discountRequirementId ?? 0)),
+            SubTotalMin = await _settingService.GetSettingByKeyAsync<decimal?>(string.Format(DiscountRequirementDefaults.SubTotalMin_Key, discountRequirementId ?? 0)),
+            SubTotalMax = await _settingService.GetSettingByKeyAsync<decimal?>(string.Format(DiscountRequirementDefaults.SubTotalMax_Key, discountRequirementId ?? 0)),
+            SubTotalWithDiscount = await _settingService.GetSettingByKeyAsync<bool>(string.Format(DiscountRequirementDefaults.SubTotalWithDiscount_Key, discountRequirementId ?? 0)),
+            SubTotalRestrictedOnly = await _settingService.GetSettingByKeyAsync<bool>(string.Format(DiscountRequirementDefaults.SubTotalRestrictedOnly_Key, discountRequirementId ?? 0)),
+            ProductIds = await _settingService.GetSettingByKeyAsync<string>(string.Format(DiscountRequirementDefaults.ProductIds_Key, discountRequirementId ?? 0)),
+            CategoryIds = await _settingService.GetSettingByKeyAsync<string>(string.Format(DiscountRequirementDefaults.CategoryIds_Key, discountRequirementId ?? 0)),
+            ManufacturerIds = await _settingService.GetSettingByKeyAsync<string>(string.Format(DiscountRequirementDefaults.ManufacturerIds_Key, discountRequirementId ?? 0)),
+            VendorIds = await _settingService.GetSettingByKeyAsync<string>(string.Format(DiscountRequirementDefaults.VendorIds_Key, discountRequirementId ?? 0)),
+            SpecificationAttributeIds = await _settingService.GetSettingByKeyAsync<string>(string.Format(DiscountRequirementDefaults.SpecificationAttributeIds_Key, discountRequirementId ?? 0)),
+            ProductAttributeIds = await _settingService.GetSettingByKeyAsync<string>(string.Format(DiscountRequirementDefaults.ProductAttributeIds_Key, discountRequirementId ?? 0)),
         };
 
-        ViewData.TemplateInfo.HtmlFieldPrefix = string.Format(BuyXGetYDefaults.PluginRequirementHtmlField, discountRequirementId ?? 0);
+        ViewData.TemplateInfo.HtmlFieldPrefix = string.Format(DiscountRequirementDefaults.HTML_FIELD_PREFIX, discountRequirementId ?? 0);
 
         return View(GetViewPath("ConfigureDiscount.Requirements"), model);
     }
@@ -269,6 +269,11 @@ public class DicountRuleBuyXGetYSettingsController : BaseAdminController {
             return BadRequest(new { Errors = new[] { "Invalid value entered" } });
         }
 
+        var validationResult = await new Validators.RequirementModelValidator(_localizationService).ValidateAsync(new RequirementModel { DiscountId = discountId, SourceProductId = sourceProductId, ProductIds = productIds, CategoryIds = categoryIds, ManufacturerIds = manufacturerIds, VendorIds = vendorIds, SpecificationAttributeIds = specificationAttributeIds, ProductAttributeIds = productAttributeIds });
+        if (!validationResult.IsValid) {
+            return BadRequest(new { Errors = validationResult.Errors.Select(error => error.ErrorMessage) });
+        }
+
         var discountRequirement = await _discountService.GetDiscountRequirementByIdAsync(discountRequirementId);
         if (discountRequirement != null && !AreEqualById(discountRequirement, discount)) {
             return BadRequest(new { Errors = new[] { "A requirement can not be loaded" } });
@@ -284,48 +289,48 @@ public class DicountRuleBuyXGetYSettingsController : BaseAdminController {
         }
 
         //save settings
-        await _settingService.SetSettingAsync(string.Format(BuyXGetYDefaults.PluginRequirementConditionModeKey, discountRequirement.Id), conditionModeId);
-        await _settingService.SetSettingAsync(string.Format(BuyXGetYDefaults.PluginRequirementSourceProductKey, discountRequirement.Id), sourceProductId);
+        await _settingService.SetSettingAsync(string.Format(DiscountRequirementDefaults.ConditionMode_Key, discountRequirement.Id), conditionModeId);
+        await _settingService.SetSettingAsync(string.Format(DiscountRequirementDefaults.SourceProduct_Key, discountRequirement.Id), sourceProductId);
 
         if (quantityMin.HasValue && quantityMin.Value > 0) {
-            await _settingService.SetSettingAsync(string.Format(BuyXGetYDefaults.PluginRequirementQuantityMinKey, discountRequirement.Id), quantityMin);
+            await _settingService.SetSettingAsync(string.Format(DiscountRequirementDefaults.QuantityMin_Key, discountRequirement.Id), quantityMin);
         }
         else {
-            await _settingService.DeleteKeyAsync(string.Format(BuyXGetYDefaults.PluginRequirementQuantityMinKey, discountRequirement.Id));
+            await _settingService.DeleteKeyAsync(string.Format(DiscountRequirementDefaults.QuantityMin_Key, discountRequirement.Id));
         }
 
         if (quantityMax.HasValue && quantityMax.Value > 0) {
-            await _settingService.SetSettingAsync(string.Format(BuyXGetYDefaults.PluginRequirementQuantityMaxKey, discountRequirement.Id), quantityMax);
+            await _settingService.SetSettingAsync(string.Format(DiscountRequirementDefaults.QuantityMax_Key, discountRequirement.Id), quantityMax);
         }
         else {
-            await _settingService.DeleteKeyAsync(string.Format(BuyXGetYDefaults.PluginRequirementQuantityMaxKey, discountRequirement.Id));
+            await _settingService.DeleteKeyAsync(string.Format(DiscountRequirementDefaults.QuantityMax_Key, discountRequirement.Id));
         }
 
         if (subTotalMin.HasValue && subTotalMin.Value > 0) {
-            await _settingService.SetSettingAsync(string.Format(BuyXGetYDefaults.PluginRequirementSubTotalMinKey, discountRequirement.Id), subTotalMin);
+            await _settingService.SetSettingAsync(string.Format(DiscountRequirementDefaults.SubTotalMin_Key, discountRequirement.Id), subTotalMin);
         }
         else {
-            await _settingService.DeleteKeyAsync(string.Format(BuyXGetYDefaults.PluginRequirementSubTotalMinKey, discountRequirement.Id));
+            await _settingService.DeleteKeyAsync(string.Format(DiscountRequirementDefaults.SubTotalMin_Key, discountRequirement.Id));
         }
 
         if (subTotalMax.HasValue && subTotalMax.Value > 0) {
-            await _settingService.SetSettingAsync(string.Format(BuyXGetYDefaults.PluginRequirementSubTotalMaxKey, discountRequirement.Id), subTotalMax);
+            await _settingService.SetSettingAsync(string.Format(DiscountRequirementDefaults.SubTotalMax_Key, discountRequirement.Id), subTotalMax);
         }
         else {
-            await _settingService.DeleteKeyAsync(string.Format(BuyXGetYDefaults.PluginRequirementSubTotalMaxKey, discountRequirement.Id));
+            await _settingService.DeleteKeyAsync(string.Format(DiscountRequirementDefaults.SubTotalMax_Key, discountRequirement.Id));
         }
 
-        await _settingService.SetSettingAsync(string.Format(BuyXGetYDefaults.PluginRequirementSubTotalWithDiscountKey, discountRequirement.Id), subTotalWithDiscount);
-        await _settingService.SetSettingAsync(string.Format(BuyXGetYDefaults.PluginRequirementSubTotalRestrictedOnlyKey, discountRequirement.Id), subTotalRestrictedOnly);
-        await _settingService.SetSettingAsync(string.Format(BuyXGetYDefaults.PluginRequirementProductIdsKey, discountRequirement.Id), productIds);
-        await _settingService.SetSettingAsync(string.Format(BuyXGetYDefaults.PluginRequirementCategoryIdsKey, discountRequirement.Id), categoryIds);
-        await _settingService.SetSettingAsync(string.Format(BuyXGetYDefaults.PluginRequirementManufacturerIdsKey, discountRequirement.Id), manufacturerIds);
-        await _settingService.SetSettingAsync(string.Format(BuyXGetYDefaults.PluginRequirementVendorIdsKey, discountRequirement.Id), vendorIds);
-        await _settingService.SetSettingAsync(string.Format(BuyXGetYDefaults.PluginRequirementSpecificationAttributeIdsKey, discountRequirement.Id), specificationAttributeIds);
-        await _settingService.SetSettingAsync(string.Format(BuyXGetYDefaults.PluginRequirementProductAttributeIdsKey, discountRequirement.Id), productAttributeIds);
+        await _settingService.SetSettingAsync(string.Format(DiscountRequirementDefaults.SubTotalWithDiscount_Key, discountRequirement.Id), subTotalWithDiscount);
+        await _settingService.SetSettingAsync(string.Format(DiscountRequirementDefaults.SubTotalRestrictedOnly_Key, discountRequirement.Id), subTotalRestrictedOnly);
+        await _settingService.SetSettingAsync(string.Format(DiscountRequirementDefaults.ProductIds_Key, discountRequirement.Id), productIds);
+        await _settingService.SetSettingAsync(string.Format(DiscountRequirementDefaults.CategoryIds_Key, discountRequirement.Id), categoryIds);
+        await _settingService.SetSettingAsync(string.Format(DiscountRequirementDefaults.ManufacturerIds_Key, discountRequirement.Id), manufacturerIds);
+        await _settingService.SetSettingAsync(string.Format(DiscountRequirementDefaults.VendorIds_Key, discountRequirement.Id), vendorIds);
+        await _settingService.SetSettingAsync(string.Format(DiscountRequirementDefaults.SpecificationAttributeIds_Key, discountRequirement.Id), specificationAttributeIds);
+        await _settingService.SetSettingAsync(string.Format(DiscountRequirementDefaults.ProductAttributeIds_Key, discountRequirement.Id), productAttributeIds);
 
         await _staticCacheManager.RemoveAsync(NopSettingsDefaults.SettingsAllAsDictionaryCacheKey);
-        await _staticCacheManager.RemoveByPrefixAsync(BuyXGetYDefaults.PluginRequirementSettingByKeyCachePrefix);
+        await _staticCacheManager.RemoveByPrefixAsync(Infrastructure.Cache.ModelCacheEventConsumer.DiscountRules_Pattern_PrefixCacheKey);
 
         return Json(new { Result = true, NewRequirementId = discountRequirement.Id });
     }
@@ -497,6 +502,6 @@ public class DicountRuleBuyXGetYSettingsController : BaseAdminController {
             ShowSuccessMessage("The period has been successfully extended!");
         }
 
-        return RedirectToAction("Configure", "DicountRuleBuyXGetYSettings", new { area = "DicountRuleBuyXGetYSettings" });
+        return RedirectToAction("Configure", "DicountRuleBuyXGetYSettings", new { area = "Admin" });
     }
 }

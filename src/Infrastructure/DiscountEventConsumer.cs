@@ -61,7 +61,7 @@ public class DiscountEventConsumer : IConsumer<EntityDeletedEvent<Discount>>
         }
 
         //requirement settings are cached with prefix, so clear the cache by this prefix
-        await _staticCacheManager.RemoveByPrefixAsync(PluginDescriptor.SystemNamePrefix);
+        await _staticCacheManager.RemoveByPrefixAsync(Cache.ModelCacheEventConsumer.DiscountRules_Pattern_PrefixCacheKey);
     }
 
     #endregion
