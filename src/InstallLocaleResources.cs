@@ -9,6 +9,7 @@ namespace MelveVo.Plugin.DiscountRules.BuyXGetY;
 public static class InstallLocaleResources
 {
     private const string Fields = "Admin.MelveVo.Plugin.DiscountRules.BuyXGetY.Fields.";
+    private const string Patterns = "MelveVo.Plugin.DiscountRules.BuyXGetY.Fields.";
     private const string Requirement = "MelveVo.DiscountRules.BuyXGetY.Requirement.";
     private const string Texts = "Plugins.DiscountRules.BuyXGetY.";
 
@@ -35,11 +36,11 @@ public static class InstallLocaleResources
         [Fields + "Vendors"] = "Vendors",
         [Fields + "SpecificationAttributes"] = "Specification attributes",
         [Fields + "ProductAttributes"] = "Product attributes",
-        [Fields + "ProductIds.Validation"] = "A product id must not be -1.",
-        [Fields + "CategoryIds.Validation"] = "A category id must not be 0.",
-        [Fields + "ManufacturerIds.Validation"] = "A manufacturer id must not be -1.",
-        [Fields + "VendorIds.Validation"] = "A vendor id must not be 0.",
-        [Fields + "SpecificationAttributeIds.Validation"] = "A specification attribute id must not be 0.",
+        [Patterns + "ProductIds.Validation"] = "A product id must not be -1.",
+        [Patterns + "CategoryIds.Validation"] = "A category id must not be 0.",
+        [Patterns + "ManufacturerIds.Validation"] = "A manufacturer id must not be -1.",
+        [Patterns + "VendorIds.Validation"] = "A vendor id must not be 0.",
+        [Patterns + "SpecificationAttributeIds.Validation"] = "A specification attribute id must not be 0.",
         [Requirement + "OfferedCourses.Validation"] = "The discount is required.",
         [Requirement + "ProductIds.Validation"] = "Enter at least one product.",
         [Requirement + "CategoryIds.Validation"] = "Enter at least one category.",

@@ -39,11 +39,14 @@ public class RequirementTests : IDisposable
         var unknown = await _host.SaveRequirementAsync(999, requirementId, ("conditionModeId", 0), ("sourceProductId", 0), ("productIds", "1"));
         var badEnum = await _host.SaveRequirementAsync(discountId, requirementId, ("conditionModeId", 2), ("sourceProductId", 0), ("productIds", "1"));
         var emptyList = await _host.SaveRequirementAsync(discountId, requirementId, ("conditionModeId", 0), ("sourceProductId", 0), ("productIds", ""));
+        var zeroCategory = await _host.SaveRequirementAsync(discountId, requirementId, ("conditionModeId", 0), ("sourceProductId", 1), ("categoryIds", "0"));
 
         Assert.Equal(HttpStatusCode.NotFound, unknown.StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, badEnum.StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, emptyList.StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, zeroCategory.StatusCode);
         Assert.Equal("{\"errors\":[\"Enter at least one product.\"]}", await emptyList.Content.ReadAsStringAsync());
+        Assert.Equal("{\"errors\":[\"A category id must not be 0.\"]}", await zeroCategory.Content.ReadAsStringAsync());
         Assert.Null(await _host.SettingAsync<string>(DiscountRequirementDefaults.ProductIds_Key, requirementId));
     }
 
