@@ -8,8 +8,8 @@ namespace MelveVo.Plugin.DiscountRules.BuyXGetY;
 /// </summary>
 public static class InstallLocaleResources
 {
-    private const string Fields = "Admin.MelveVo.Plugin.DiscountRules.BuyXGetY.Fields.";
     private const string Patterns = "MelveVo.Plugin.DiscountRules.BuyXGetY.Fields.";
+    private const string Fields = "Admin." + Patterns;
     private const string Requirement = "MelveVo.DiscountRules.BuyXGetY.Requirement.";
     private const string Texts = "Plugins.DiscountRules.BuyXGetY.";
 
