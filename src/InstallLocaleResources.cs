@@ -63,7 +63,7 @@ public static class InstallLocaleResources
         [Texts + "ClearLog"] = "Clear the debug log",
         [Texts + "Pick"] = "Pick…",
         [Texts + "Select"] = "Select",
-        ["Plugins.Widgets.PayPalVenmo.Warning"] = "product prices are cached, so the Buy X Get Y discounts may be shown on stale prices; turn off caching of product prices."
+        [Texts + "Warning"] = "product prices are cached, so the Buy X Get Y discounts may be shown on stale prices; turn off caching of product prices."
     };
 
     public static Task UpdateAsync()

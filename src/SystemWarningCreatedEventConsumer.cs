@@ -54,7 +54,7 @@ public class SystemWarningCreatedEventConsumer : IConsumer<SystemWarningCreatedE
             eventMessage.SystemWarnings.Add(new SystemWarningModel
             {
                 Level = SystemWarningLevel.CopyrightRemovalKey,
-                Text = $"{PluginLog.SystemName}: {await _localizationService.GetResourceAsync("Plugins.Widgets.PayPalVenmo.Warning")}",
+                Text = $"{PluginLog.SystemName}: {await _localizationService.GetResourceAsync("Plugins.DiscountRules.BuyXGetY.Warning")}",
                 DontEncode = true
             });
         }

@@ -40,6 +40,8 @@ public class RequirementTests : IDisposable
         var badEnum = await _host.SaveRequirementAsync(discountId, requirementId, ("conditionModeId", 2), ("sourceProductId", 0), ("productIds", "1"));
         var emptyList = await _host.SaveRequirementAsync(discountId, requirementId, ("conditionModeId", 0), ("sourceProductId", 0), ("productIds", ""));
         var zeroCategory = await _host.SaveRequirementAsync(discountId, requirementId, ("conditionModeId", 0), ("sourceProductId", 1), ("categoryIds", "0"));
+        var minusOneProduct = await _host.SaveRequirementAsync(discountId, requirementId, ("conditionModeId", 0), ("sourceProductId", 0), ("productIds", "2\n-1"));
+        var minusOneManufacturer = await _host.SaveRequirementAsync(discountId, requirementId, ("conditionModeId", 0), ("sourceProductId", 2), ("manufacturerIds", "-1"));
 
         Assert.Equal(HttpStatusCode.NotFound, unknown.StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, badEnum.StatusCode);
@@ -47,6 +49,8 @@ public class RequirementTests : IDisposable
         Assert.Equal(HttpStatusCode.BadRequest, zeroCategory.StatusCode);
         Assert.Equal("{\"errors\":[\"Enter at least one product.\"]}", await emptyList.Content.ReadAsStringAsync());
         Assert.Equal("{\"errors\":[\"A category id must not be 0.\"]}", await zeroCategory.Content.ReadAsStringAsync());
+        Assert.Equal("{\"errors\":[\"A product id must not be -1.\"]}", await minusOneProduct.Content.ReadAsStringAsync());
+        Assert.Equal("{\"errors\":[\"A manufacturer id must not be -1.\"]}", await minusOneManufacturer.Content.ReadAsStringAsync());
         Assert.Null(await _host.SettingAsync<string>(DiscountRequirementDefaults.ProductIds_Key, requirementId));
     }
 

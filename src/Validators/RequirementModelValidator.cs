@@ -35,7 +35,7 @@ public class RequirementModelValidator : BaseNopValidator<RequirementModel>
                 if (x.SourceProductId != 0)
                     return true;
 
-                return !Regex.IsMatch(x.ProductIds ?? "", @"\b-1\b");
+                return !Regex.IsMatch(x.ProductIds ?? "", @"-1\b");
             })
             .WithMessageAwait(localizationService.GetResourceAsync("MelveVo.Plugin.DiscountRules.BuyXGetY.Fields.ProductIds.Validation"))
             .When(model => !string.IsNullOrWhiteSpace(model.ProductIds));
@@ -79,7 +79,7 @@ public class RequirementModelValidator : BaseNopValidator<RequirementModel>
                 if (x.SourceProductId != 2)
                     return true;
 
-                return !Regex.IsMatch(x.ManufacturerIds ?? "", @"\b-1\b");
+                return !Regex.IsMatch(x.ManufacturerIds ?? "", @"-1\b");
             })
             .WithMessageAwait(localizationService.GetResourceAsync("MelveVo.Plugin.DiscountRules.BuyXGetY.Fields.ManufacturerIds.Validation"))
             .When(model => !string.IsNullOrWhiteSpace(model.ManufacturerIds));

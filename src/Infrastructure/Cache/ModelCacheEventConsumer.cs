@@ -31,7 +31,7 @@ public class ModelCacheEventConsumer
     /// <summary>
     /// Key for caching discount requirements of a specific customer.
     /// </summary>
-    public static CacheKey DiscountRules_DiscountRequirement_ByCustomerId_CacheKey => new CacheKey("MelveVo.DiscountRules.BuyXGetY.DiscountRequirement.Customer.ByCustomerId.{0}");
+    public static CacheKey DiscountRules_DiscountRequirement_ByCustomerId_CacheKey => new CacheKey(DiscountRules_ByCustomerId_Prefix);
 
     #endregion
 }
