@@ -8,7 +8,7 @@ using Nop.Services.Localization;
 
 namespace BuyXGetY.Tests;
 
-/// <summary>Jobs 1-4, 9, 10 and 12: install, the configuration page, the licence, the debug log, warnings.</summary>
+/// <summary>Install, the configuration page, the licence, the debug log, warnings.</summary>
 public class ConfigurationTests : IDisposable
 {
     private const string Refusal = "The licence server refused (403): This licence server is a stand-in";

@@ -3,7 +3,7 @@ using MelveVo.Plugin.DiscountRules.BuyXGetY;
 
 namespace BuyXGetY.Tests;
 
-/// <summary>Jobs 5-8: the requirement page, saving it, the popups, friendly names.</summary>
+/// <summary>The requirement page, saving it, the popups, friendly names.</summary>
 public class RequirementTests : IDisposable
 {
     private readonly Host _host = new();

@@ -8,7 +8,7 @@ using Nop.Services.Events;
 
 namespace BuyXGetY.Tests;
 
-/// <summary>Job 11: the rule on a customer's cart, as the storefront cart shows it.</summary>
+/// <summary>The rule on a customer's cart, as the storefront cart shows it.</summary>
 public class RuleOnCartTests : IDisposable
 {
     private readonly Host _host = new();
@@ -101,7 +101,7 @@ public class RuleTests(RuleHost host) : IClassFixture<RuleHost>
     }
 }
 
-/// <summary>Jobs 13 and 14: clean-up and cache clearing by the event consumers.</summary>
+/// <summary>Clean-up and cache clearing by the event consumers.</summary>
 public class ConsumerTests : IDisposable
 {
     private const string RuleKey = "MelveVo.DiscountRules.BuyXGetY.DiscountRequirement.RestrictedItems";
