@@ -1,5 +1,6 @@
 using System.Text.RegularExpressions;
 using FluentValidation;
+using MelveVo.Plugin.DiscountRules.BuyXGetY.Domain;
 using MelveVo.Plugin.DiscountRules.BuyXGetY.Models;
 using Nop.Services.Localization;
 using Nop.Web.Framework.Validators;
@@ -24,7 +25,7 @@ public class RequirementModelValidator : BaseNopValidator<RequirementModel>
             .Must((x, _) =>
             {
                 //When product selection is selected in Source Product Id, Product IDs is required
-                return x.SourceProductId != 0 || !string.IsNullOrWhiteSpace(x.ProductIds);
+                return x.SourceProductId != (int)SourceProduct.Products || !string.IsNullOrWhiteSpace(x.ProductIds);
             })
             .WithMessageAwait(localizationService.GetResourceAsync("MelveVo.DiscountRules.BuyXGetY.Requirement.ProductIds.Validation"));
 
@@ -32,7 +33,7 @@ public class RequirementModelValidator : BaseNopValidator<RequirementModel>
             .Must((x, _) =>
             {
                 //When product selection is selected in Source Product Id, Product IDs must not match the disallowed pattern
-                if (x.SourceProductId != 0)
+                if (x.SourceProductId != (int)SourceProduct.Products)
                     return true;
 
                 return !Regex.IsMatch(x.ProductIds ?? "", @"-1\b");
@@ -46,7 +47,7 @@ public class RequirementModelValidator : BaseNopValidator<RequirementModel>
             .Must((x, _) =>
             {
                 //When category selection is selected in Source Product Id, Category IDs is required
-                return x.SourceProductId != 1 || !string.IsNullOrWhiteSpace(x.CategoryIds);
+                return x.SourceProductId != (int)SourceProduct.Categories || !string.IsNullOrWhiteSpace(x.CategoryIds);
             })
             .WithMessageAwait(localizationService.GetResourceAsync("MelveVo.DiscountRules.BuyXGetY.Requirement.CategoryIds.Validation"));
 
@@ -54,7 +55,7 @@ public class RequirementModelValidator : BaseNopValidator<RequirementModel>
             .Must((x, _) =>
             {
                 //When category selection is selected in Source Product Id, Category IDs must not match the disallowed pattern
-                if (x.SourceProductId != 1)
+                if (x.SourceProductId != (int)SourceProduct.Categories)
                     return true;
 
                 return !Regex.IsMatch(x.CategoryIds ?? "", @"\b0\b");
@@ -68,7 +69,7 @@ public class RequirementModelValidator : BaseNopValidator<RequirementModel>
             .Must((x, _) =>
             {
                 //When manufacturer selection is selected in Source Product Id, Manufacturer IDs is required
-                return x.SourceProductId != 2 || !string.IsNullOrWhiteSpace(x.ManufacturerIds);
+                return x.SourceProductId != (int)SourceProduct.Manufacturers || !string.IsNullOrWhiteSpace(x.ManufacturerIds);
             })
             .WithMessageAwait(localizationService.GetResourceAsync("MelveVo.DiscountRules.BuyXGetY.Requirement.ManufacturerIds.Validation"));
 
@@ -76,7 +77,7 @@ public class RequirementModelValidator : BaseNopValidator<RequirementModel>
             .Must((x, _) =>
             {
                 //When manufacturer selection is selected in Source Product Id, Manufacturer IDs must not match the disallowed pattern
-                if (x.SourceProductId != 2)
+                if (x.SourceProductId != (int)SourceProduct.Manufacturers)
                     return true;
 
                 return !Regex.IsMatch(x.ManufacturerIds ?? "", @"-1\b");
@@ -90,7 +91,7 @@ public class RequirementModelValidator : BaseNopValidator<RequirementModel>
             .Must((x, _) =>
             {
                 //When vendor selection is selected in Source Product Id, Vendor IDs is required
-                return x.SourceProductId != 3 || !string.IsNullOrWhiteSpace(x.VendorIds);
+                return x.SourceProductId != (int)SourceProduct.Vendors || !string.IsNullOrWhiteSpace(x.VendorIds);
             })
             .WithMessageAwait(localizationService.GetResourceAsync("MelveVo.DiscountRules.BuyXGetY.Requirement.VendorIds.Validation"));
 
@@ -98,7 +99,7 @@ public class RequirementModelValidator : BaseNopValidator<RequirementModel>
             .Must((x, _) =>
             {
                 //When vendor selection is selected in Source Product Id, Vendor IDs must not match the disallowed pattern
-                if (x.SourceProductId != 3)
+                if (x.SourceProductId != (int)SourceProduct.Vendors)
                     return true;
 
                 return !Regex.IsMatch(x.VendorIds ?? "", @"\b0\b");
@@ -112,7 +113,7 @@ public class RequirementModelValidator : BaseNopValidator<RequirementModel>
             .Must((x, _) =>
             {
                 //When specification attribute selection is selected in Source Product Id, Specification Attribute Ids is required
-                return x.SourceProductId != 4 || !string.IsNullOrWhiteSpace(x.SpecificationAttributeIds);
+                return x.SourceProductId != (int)SourceProduct.SpecificationAttribute || !string.IsNullOrWhiteSpace(x.SpecificationAttributeIds);
             })
             .WithMessageAwait(localizationService.GetResourceAsync("MelveVo.DiscountRules.BuyXGetY.Requirement.SpecificationAttributeIds.Validation"));
 
@@ -120,7 +121,7 @@ public class RequirementModelValidator : BaseNopValidator<RequirementModel>
             .Must((x, _) =>
             {
                 //When specification attribute selection is selected in Source Product Id, Specification Attribute Ids must not match the disallowed pattern
-                if (x.SourceProductId != 4)
+                if (x.SourceProductId != (int)SourceProduct.SpecificationAttribute)
                     return true;
 
                 return !Regex.IsMatch(x.SpecificationAttributeIds ?? "", @"\b0\b");
@@ -134,7 +135,7 @@ public class RequirementModelValidator : BaseNopValidator<RequirementModel>
             .Must((x, _) =>
             {
                 //When product attribute selection is selected in Source Product Id, Product Attribute Ids is required
-                return x.SourceProductId != 5 || !string.IsNullOrWhiteSpace(x.ProductAttributeIds);
+                return x.SourceProductId != (int)SourceProduct.ProductAttribute || !string.IsNullOrWhiteSpace(x.ProductAttributeIds);
             })
             .WithMessageAwait(localizationService.GetResourceAsync("MelveVo.DiscountRules.BuyXGetY.Requirement.ProductAttributeIds.Validation"));
     }
