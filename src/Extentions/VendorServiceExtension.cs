@@ -17,10 +17,10 @@ namespace MelveVo.Plugin.DiscountRules.BuyXGetY.Extentions
         /// <summary>
         /// Gets vendors by specified vendor IDs asynchronously.
         /// </summary>
-        /// <param name="settingService">IVendorService instance (not used here but for extension).</param>
+        /// <param name="vendorService">IVendorService instance (not used here but for extension).</param>
         /// <param name="vendorIds">Array of vendor IDs.</param>
         /// <returns>List of Vendor entities.</returns>
-        public static async Task<IList<Vendor>> GetVendorsByIdsAsync(this IVendorService settingService, int[] vendorIds)
+        public static async Task<IList<Vendor>> GetVendorsByIdsAsync(this IVendorService vendorService, int[] vendorIds)
         {
             var vendorRepository = EngineContext.Current.Resolve<IRepository<Vendor>>();
             return await vendorRepository.GetByIdsAsync(vendorIds);
