@@ -59,7 +59,7 @@ public class RequirementTests : IDisposable
     {
         var client = _host.CreateClient();
         foreach (var (action, name) in new[] { ("ProductAddPopup", "Shirt"), ("CategoryAddPopup", "Hats"), ("ManufacturerAddPopup", "Acme"), ("VendorAddPopup", "Contoso"),
-            ("SpecificationAttributeAddPopup", "Colour"), ("productAttributeAddPopup", "Size") })
+            ("SpecificationAttributeAddPopup", "Colour"), ("ProductAttributeAddPopup", "Size") })
         {
             var page = await client.GetStringAsync($"{Host.Controller}{action}?target=list");
             Assert.Contains($"<td>{name}</td>", page);

@@ -371,7 +371,7 @@ public class DicountRuleBuyXGetYSettingsController : BaseAdminController {
     }
 
     [CheckPermission(StandardPermission.Promotions.DISCOUNTS_CREATE_EDIT_DELETE)]
-    public async Task<IActionResult> productAttributeAddPopup() {
+    public async Task<IActionResult> ProductAttributeAddPopup() {
         var searchModel = await _productAttributeModelFactory.PrepareProductAttributeSearchModelAsync(new ProductAttributeSearchModel());
 
         return View(GetViewPath("ConfigureDiscount.ProductAttributeAddPopup"), searchModel);
@@ -392,26 +392,26 @@ public class DicountRuleBuyXGetYSettingsController : BaseAdminController {
         Dictionary<int, IList<string>> idvalues = new Dictionary<int, IList<string>>();
 
         foreach (var line in Regex.Split(productIds, "\\r?\\n").Select(x => x.Trim()).Where(x => x.Length > 0).ToList()) {
-            string temp = line;
-            if (temp.Contains("#")) {
-                temp = temp.Substring(0, temp.IndexOf("#"));
+            string idText = line;
+            if (idText.Contains("#")) {
+                idText = idText.Substring(0, idText.IndexOf("#"));
             }
 
             var values = new List<string>();
 
             if (line.Contains("[") && line.Contains("]")) {
-                var ss = line.IndexOf("[");
-                var ee = line.IndexOf("]");
-                if (ss > 0 && ee > 0 && ss < ee) {
-                    values = line.Substring(ss + 1, ee - ss - 1).Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).ToList();
+                var valuesStart = line.IndexOf("[");
+                var valuesEnd = line.IndexOf("]");
+                if (valuesStart > 0 && valuesEnd > 0 && valuesStart < valuesEnd) {
+                    values = line.Substring(valuesStart + 1, valuesEnd - valuesStart - 1).Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).ToList();
                 }
 
-                if (temp.Contains("[")) {
-                    temp = temp.Substring(0, temp.IndexOf("["));
+                if (idText.Contains("[")) {
+                    idText = idText.Substring(0, idText.IndexOf("["));
                 }
             }
 
-            if (int.TryParse(temp, out var id)) {
+            if (int.TryParse(idText, out var id)) {
                 if (!keys.Contains(id)) {
                     keys.Add(id);
                 }
@@ -442,10 +442,10 @@ public class DicountRuleBuyXGetYSettingsController : BaseAdminController {
 
             case SourceProduct.Manufacturers:
                 var names = new List<string>();
-                foreach (var t in keys) {
-                    var p = await _manufacturerService.GetManufacturerByIdAsync(t);
-                    if (p != null) {
-                        names.Add(p.Name);
+                foreach (var id in keys) {
+                    var manufacturer = await _manufacturerService.GetManufacturerByIdAsync(id);
+                    if (manufacturer != null) {
+                        names.Add(manufacturer.Name);
                     }
                 }
 
@@ -460,9 +460,9 @@ public class DicountRuleBuyXGetYSettingsController : BaseAdminController {
             case SourceProduct.SpecificationAttribute:
                 names = new List<string>();
                 foreach (var item in keys) {
-                    var p = await _specificationAttributeService.GetSpecificationAttributeByIdAsync(item);
-                    if (p != null) {
-                        names.Add(p.Name + "[" + string.Join(",", idvalues[item]) + "]");
+                    var attribute = await _specificationAttributeService.GetSpecificationAttributeByIdAsync(item);
+                    if (attribute != null) {
+                        names.Add(attribute.Name + "[" + string.Join(",", idvalues[item]) + "]");
                     }
                 }
 
@@ -472,9 +472,9 @@ public class DicountRuleBuyXGetYSettingsController : BaseAdminController {
             case SourceProduct.ProductAttribute:
                 names = new List<string>();
                 foreach (var item in keys) {
-                    var p = await _productAttributeService.GetProductAttributeByIdAsync(item);
-                    if (p != null) {
-                        names.Add(p.Name + "[" + string.Join(",", idvalues[item]) + "]");
+                    var attribute = await _productAttributeService.GetProductAttributeByIdAsync(item);
+                    if (attribute != null) {
+                        names.Add(attribute.Name + "[" + string.Join(",", idvalues[item]) + "]");
                     }
                 }
 
