@@ -49,12 +49,12 @@ public class SystemWarningCreatedEventConsumer : IConsumer<SystemWarningCreatedE
     {
         if (_catalogSettings.CacheProductPrices &&
             (await _discountService.GetAllDiscountRequirementsAsync(0, false)).Any(discountRequirement =>
-                discountRequirement.DiscountRequirementRuleSystemName == PluginLog.SystemName))
+                discountRequirement.DiscountRequirementRuleSystemName == PluginDefaults.SystemName))
         {
             eventMessage.SystemWarnings.Add(new SystemWarningModel
             {
                 Level = SystemWarningLevel.CopyrightRemovalKey,
-                Text = $"{PluginLog.SystemName}: {await _localizationService.GetResourceAsync("Plugins.DiscountRules.BuyXGetY.Warning")}",
+                Text = $"{PluginDefaults.SystemName}: {await _localizationService.GetResourceAsync("Plugins.DiscountRules.BuyXGetY.Warning")}",
                 DontEncode = true
             });
         }
@@ -65,7 +65,7 @@ public class SystemWarningCreatedEventConsumer : IConsumer<SystemWarningCreatedE
             return;
 
         eventMessage.SystemWarnings
-            .Add(new SystemWarningModel { Level = SystemWarningLevel.CopyrightRemovalKey, Text = $"{PluginLog.SystemName}: {message}", DontEncode = true });
+            .Add(new SystemWarningModel { Level = SystemWarningLevel.CopyrightRemovalKey, Text = $"{PluginDefaults.SystemName}: {message}", DontEncode = true });
     }
 
     #endregion

@@ -15,7 +15,7 @@ public class ZENDATRALogger
 
     public string GetLogFilePath()
     {
-        return Path.Combine(AppContext.BaseDirectory, "App_Data", "Logs", $"{PluginLog.SystemName}.log");
+        return Path.Combine(AppContext.BaseDirectory, "App_Data", "Logs", $"{PluginDefaults.SystemName}.log");
     }
 
     public async Task LogMessageAsync(string message)

@@ -72,7 +72,7 @@ public class ConfigurationTests : IDisposable
         var requirements = _host.Get<IRepository<DiscountRequirement>>();
         var requirement = await requirements.GetByIdAsync(requirementId);
         Assert.Equal(("Buy X Get Y 20%", 20m, true), (discount.Name, discount.DiscountPercentage, discount.UsePercentage));
-        Assert.Equal(PluginLog.SystemName, requirement.DiscountRequirementRuleSystemName);
+        Assert.Equal(PluginDefaults.SystemName, requirement.DiscountRequirementRuleSystemName);
         Assert.True((await requirements.GetByIdAsync(requirement.ParentId)).IsGroup);
         Assert.Equal(2, requirements.Table.Count());
         var page = await _host.CreateClient().GetStringAsync($"{Host.Controller}ConfigureDiscount?discountId={discountId}&discountRequirementId={requirementId}");

@@ -85,11 +85,11 @@ public class DicountRuleBuyXGetYSettingsController : BaseAdminController {
     }
 
     private string GetViewPath(string viewName) {
-        return $"{PluginLog.Folder}Views/{viewName}.cshtml";
+        return $"{PluginDefaults.Folder}Views/{viewName}.cshtml";
     }
 
     private static bool AreEqualById(DiscountRequirement discountRequirement, Discount discount) {
-        return discountRequirement != null && discountRequirement.DiscountId == discount.Id && discountRequirement.DiscountRequirementRuleSystemName == PluginLog.SystemName;
+        return discountRequirement != null && discountRequirement.DiscountId == discount.Id && discountRequirement.DiscountRequirementRuleSystemName == PluginDefaults.SystemName;
     }
 
     private async Task SetMessageAboutLicenseAsync() {
@@ -208,7 +208,7 @@ public class DicountRuleBuyXGetYSettingsController : BaseAdminController {
         var discountRequirement = new DiscountRequirement {
             DiscountId = discount.Id,
             ParentId = defaultGroup.Id,
-            DiscountRequirementRuleSystemName = PluginLog.SystemName
+            DiscountRequirementRuleSystemName = PluginDefaults.SystemName
         };
 
         await _discountService.InsertDiscountRequirementAsync(discountRequirement);
@@ -282,7 +282,7 @@ public class DicountRuleBuyXGetYSettingsController : BaseAdminController {
         if (discountRequirement == null) {
             discountRequirement = new DiscountRequirement {
                 DiscountId = discount.Id,
-                DiscountRequirementRuleSystemName = PluginLog.SystemName,
+                DiscountRequirementRuleSystemName = PluginDefaults.SystemName,
             };
 
             await _discountService.InsertDiscountRequirementAsync(discountRequirement);

@@ -30,7 +30,7 @@ public class DiscountRequirementEventConsumer : IConsumer<EntityDeletedEvent<Dis
         if (discountRequirement == null)
             return;
 
-        if (discountRequirement.DiscountRequirementRuleSystemName != PluginLog.SystemName)
+        if (discountRequirement.DiscountRequirementRuleSystemName != PluginDefaults.SystemName)
             return;
 
         await _settingService.DeleteKeyAsync($"DiscountRequirement.AllowRequestingProducts-{discountRequirement.Id}");
@@ -51,7 +51,7 @@ public class DiscountRequirementEventConsumer : IConsumer<EntityDeletedEvent<Dis
         await _settingService.DeleteKeyAsync($"DiscountRequirement.{BuyXGetY.Model.ConfigurationModel.XSkuRegexpKey}-{discountRequirement.Id}");
         await _settingService.DeleteKeyAsync($"DiscountRequirement.{BuyXGetY.Model.ConfigurationModel.YSkuRegexpKey}-{discountRequirement.Id}");
 
-        await _cacheManager.RemoveByPrefixAsync($"{BuyXGetY.Infrastructure.PluginLog.SystemName}.");
+        await _cacheManager.RemoveByPrefixAsync($"{PluginDefaults.SystemName}.");
     }
 
     /// <summary>
@@ -64,9 +64,9 @@ public class DiscountRequirementEventConsumer : IConsumer<EntityDeletedEvent<Dis
         if (discountRequirement == null)
             return;
 
-        if (discountRequirement.DiscountRequirementRuleSystemName != PluginLog.SystemName)
+        if (discountRequirement.DiscountRequirementRuleSystemName != PluginDefaults.SystemName)
             return;
 
-        await _cacheManager.RemoveByPrefixAsync($"{BuyXGetY.Infrastructure.PluginLog.SystemName}.");
+        await _cacheManager.RemoveByPrefixAsync($"{PluginDefaults.SystemName}.");
     }
 }

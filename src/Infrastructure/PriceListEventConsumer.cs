@@ -23,61 +23,61 @@ IConsumer<EntityUpdatedEvent<PriceListCustomerRole>>, IConsumer<EntityDeletedEve
 
     public async Task HandleEventAsync(EntityInsertedEvent<PriceList> eventMessage)
     {
-        await _cacheManager.RemoveByPrefixAsync($"{PluginLog.SystemName}-prices");
+        await _cacheManager.RemoveByPrefixAsync($"{PluginDefaults.SystemName}-prices");
     }
 
     public async Task HandleEventAsync(EntityUpdatedEvent<PriceList> eventMessage)
     {
-        await _cacheManager.RemoveByPrefixAsync($"{PluginLog.SystemName}-prices");
+        await _cacheManager.RemoveByPrefixAsync($"{PluginDefaults.SystemName}-prices");
     }
 
     public async Task HandleEventAsync(EntityDeletedEvent<PriceList> eventMessage)
     {
-        await _cacheManager.RemoveByPrefixAsync($"{PluginLog.SystemName}-prices");
+        await _cacheManager.RemoveByPrefixAsync($"{PluginDefaults.SystemName}-prices");
     }
 
     public async Task HandleEventAsync(EntityInsertedEvent<PriceListItem> eventMessage)
     {
-        await _cacheManager.RemoveByPrefixAsync($"{PluginLog.SystemName}-pricesByItem");
+        await _cacheManager.RemoveByPrefixAsync($"{PluginDefaults.SystemName}-pricesByItem");
     }
 
     public async Task HandleEventAsync(EntityUpdatedEvent<PriceListItem> eventMessage)
     {
-        await _cacheManager.RemoveByPrefixAsync($"{PluginLog.SystemName}-pricesByItem");
+        await _cacheManager.RemoveByPrefixAsync($"{PluginDefaults.SystemName}-pricesByItem");
     }
 
     public async Task HandleEventAsync(EntityDeletedEvent<PriceListItem> eventMessage)
     {
-        await _cacheManager.RemoveByPrefixAsync($"{PluginLog.SystemName}-pricesByItem");
+        await _cacheManager.RemoveByPrefixAsync($"{PluginDefaults.SystemName}-pricesByItem");
     }
 
     public async Task HandleEventAsync(EntityInsertedEvent<PriceListCustomer> eventMessage)
     {
-        await _cacheManager.RemoveByPrefixAsync($"{PluginLog.SystemName}-pricesByCustomer");
+        await _cacheManager.RemoveByPrefixAsync($"{PluginDefaults.SystemName}-pricesByCustomer");
     }
 
     public async Task HandleEventAsync(EntityUpdatedEvent<PriceListCustomer> eventMessage)
     {
-        await _cacheManager.RemoveByPrefixAsync($"{PluginLog.SystemName}-pricesByCustomer");
+        await _cacheManager.RemoveByPrefixAsync($"{PluginDefaults.SystemName}-pricesByCustomer");
     }
 
     public async Task HandleEventAsync(EntityDeletedEvent<PriceListCustomer> eventMessage)
     {
-        await _cacheManager.RemoveByPrefixAsync($"{PluginLog.SystemName}-pricesByCustomer");
+        await _cacheManager.RemoveByPrefixAsync($"{PluginDefaults.SystemName}-pricesByCustomer");
     }
 
     public async Task HandleEventAsync(EntityInsertedEvent<PriceListCustomerRole> eventMessage)
     {
-        await _cacheManager.RemoveByPrefixAsync($"{PluginLog.SystemName}-pricesByCustomerRole");
+        await _cacheManager.RemoveByPrefixAsync($"{PluginDefaults.SystemName}-pricesByCustomerRole");
     }
 
     public async Task HandleEventAsync(EntityUpdatedEvent<PriceListCustomerRole> eventMessage)
     {
-        await _cacheManager.RemoveByPrefixAsync($"{PluginLog.SystemName}-pricesByCustomerRole");
+        await _cacheManager.RemoveByPrefixAsync($"{PluginDefaults.SystemName}-pricesByCustomerRole");
     }
 
     public async Task HandleEventAsync(EntityDeletedEvent<PriceListCustomerRole> eventMessage)
     {
-        await _cacheManager.RemoveByPrefixAsync($"{PluginLog.SystemName}-pricesByCustomerRole");
+        await _cacheManager.RemoveByPrefixAsync($"{PluginDefaults.SystemName}-pricesByCustomerRole");
     }
 }

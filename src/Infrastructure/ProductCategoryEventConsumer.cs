@@ -18,21 +18,21 @@ public class ProductCategoryEventConsumer : IConsumer<EntityDeletedEvent<Product
 
     public async Task HandleEventAsync(EntityDeletedEvent<ProductCategory> eventMessage)
     {
-        await _cacheManager.RemoveByPrefixAsync($"{BuyXGetY.Infrastructure.PluginLog.SystemName}.");
+        await _cacheManager.RemoveByPrefixAsync($"{PluginDefaults.SystemName}.");
 
         await _cacheManager.RemoveByPrefixAsync(NopCatalogDefaults.ProductPricePrefix, eventMessage.Entity?.ProductId);
     }
 
     public async Task HandleEventAsync(EntityUpdatedEvent<ProductCategory> eventMessage)
     {
-        await _cacheManager.RemoveByPrefixAsync($"{BuyXGetY.Infrastructure.PluginLog.SystemName}.");
+        await _cacheManager.RemoveByPrefixAsync($"{PluginDefaults.SystemName}.");
 
         await _cacheManager.RemoveByPrefixAsync(NopCatalogDefaults.ProductPricePrefix, eventMessage.Entity?.ProductId);
     }
 
     public async Task HandleEventAsync(EntityInsertedEvent<ProductCategory> eventMessage)
     {
-        await _cacheManager.RemoveByPrefixAsync($"{BuyXGetY.Infrastructure.PluginLog.SystemName}.");
+        await _cacheManager.RemoveByPrefixAsync($"{PluginDefaults.SystemName}.");
 
         await _cacheManager.RemoveByPrefixAsync(NopCatalogDefaults.ProductPricePrefix, eventMessage.Entity?.ProductId);
     }

@@ -3,7 +3,7 @@ namespace MelveVo.Plugin.DiscountRules.BuyXGetY.Infrastructure;
 /// <summary>
 /// Names the plug-in: its system name (the prefix of its cache keys too) and its folder under ~/Plugins/
 /// </summary>
-public static class PluginLog
+public static class PluginDefaults
 {
     public const string SystemName = "MelveVo.DiscountRules.BuyXGetY";
 
