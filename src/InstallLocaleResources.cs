@@ -41,7 +41,7 @@ public static class InstallLocaleResources
         [Patterns + "ManufacturerIds.Validation"] = "A manufacturer id must not be -1.",
         [Patterns + "VendorIds.Validation"] = "A vendor id must not be 0.",
         [Patterns + "SpecificationAttributeIds.Validation"] = "A specification attribute id must not be 0.",
-        [Requirement + "OfferedCourses.Validation"] = "The discount is required.",
+        [Requirement + "DiscountId.Validation"] = "The discount is required.",
         [Requirement + "ProductIds.Validation"] = "Enter at least one product.",
         [Requirement + "CategoryIds.Validation"] = "Enter at least one category.",
         [Requirement + "ManufacturerIds.Validation"] = "Enter at least one manufacturer.",

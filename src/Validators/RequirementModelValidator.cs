@@ -18,7 +18,7 @@ public class RequirementModelValidator : BaseNopValidator<RequirementModel>
     {
         RuleFor(obj => obj.DiscountId)
             .NotEmpty()
-            .WithMessageAwait(localizationService.GetResourceAsync("MelveVo.DiscountRules.BuyXGetY.Requirement.OfferedCourses.Validation"));
+            .WithMessageAwait(localizationService.GetResourceAsync("MelveVo.DiscountRules.BuyXGetY.Requirement.DiscountId.Validation"));
 
         //Product IDs validation
         RuleFor(x => x.ProductIds)
